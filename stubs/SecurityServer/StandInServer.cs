@@ -77,52 +77,45 @@ namespace SecurityServer
 
         private string[] HandleSecurityRequest(string[] request)
         {
-            try
+            var command = (CommandID)int.Parse(request[0]);
+            if (command == CommandID.CheckServiceStatus)
+                return _data.Services.TryGetValue(request[1], out var service)
+                    ? Reply(service.State, request[1], service.ErrorCode)
+                    : Reply(ServiceState.NotInstalled, request[1], ServiceDoesNotExist);
+            if (command == CommandID.GetInfoFromAuditLogService)
             {
-                var command = (CommandID)int.Parse(request[0]);
-                if (command == CommandID.CheckServiceStatus)
-                    return _data.Services.TryGetValue(request[1], out var service)
-                        ? Reply(service.State, request[1], service.ErrorCode)
-                        : Reply(ServiceState.NotInstalled, request[1], ServiceDoesNotExist);
-                if (command == CommandID.GetInfoFromAuditLogService)
-                {
-                    var info = HandleAuditLogRequest(request[1..]);
-                    return info[0] == bool.TrueString
-                        ? Reply(Response.Success, string.Join(Delimiter, info.Skip(1)))
-                        : Reply(Response.InvalidParameter);
-                }
-                if (command == CommandID.SendInfoUsingAuditLogService)
-                    return Reply(Response.Success, string.Join(Delimiter, HandleAuditLogRequest(request[1..])));
-
-                var isAppCommand = command is CommandID.AccessCheckByName or CommandID.GetPolicyByName
-                    or CommandID.GetAppStaticPolicy or CommandID.GetSigMeaningCount or CommandID.GetSigMeaning;
-                if (!isAppCommand)
-                    return Reply(Response.NotSupported);
-                if (!_data.Applications.TryGetValue(request[1], out var app))
-                    return Reply(Response.AppNotDefined);
-                switch (command)
-                {
-                    case CommandID.AccessCheckByName:
-                        return app.AccessIds.TryGetValue(request[2], out var permitted)
-                            ? Reply(Response.Success, permitted ? Response.Success : Response.AccessDenied)
-                            : Reply(Response.AccessIDNotFound);
-                    case CommandID.GetSigMeaningCount:
-                        return Reply(Response.Success, app.SignatureMeanings.Count);
-                    case CommandID.GetSigMeaning:
-                        var index = int.Parse(request[2]);
-                        return index >= 0 && index < app.SignatureMeanings.Count
-                            ? Reply(Response.Success, app.SignatureMeanings[index])
-                            : Reply(Response.BadArguments);
-                    default:
-                        var policies = command == CommandID.GetPolicyByName ? app.Policies : app.StaticPolicies;
-                        return policies.TryGetValue(request[2], out var policy)
-                            ? Reply(Response.Success, policy.Value, request[2], policy.Type)
-                            : Reply(Response.AccessIDNotFound);
-                }
+                var info = HandleAuditLogRequest(request[1..]);
+                return info[0] == bool.TrueString
+                    ? Reply(Response.Success, string.Join(Delimiter, info.Skip(1)))
+                    : Reply(Response.InvalidParameter);
             }
-            catch (Exception e) when (e is FormatException or IndexOutOfRangeException or ArgumentException)
+            if (command == CommandID.SendInfoUsingAuditLogService)
+                return Reply(Response.Success, string.Join(Delimiter, HandleAuditLogRequest(request[1..])));
+
+            var isAppCommand = command is CommandID.AccessCheckByName or CommandID.GetPolicyByName
+                or CommandID.GetAppStaticPolicy or CommandID.GetSigMeaningCount or CommandID.GetSigMeaning;
+            if (!isAppCommand)
+                return Reply(Response.NotSupported);
+            if (!_data.Applications.TryGetValue(request[1], out var app))
+                return Reply(Response.AppNotDefined);
+            switch (command)
             {
-                return Reply(Response.InvalidParameter);
+                case CommandID.AccessCheckByName:
+                    return app.AccessIds.TryGetValue(request[2], out var permitted)
+                        ? Reply(Response.Success, permitted ? Response.Success : Response.AccessDenied)
+                        : Reply(Response.AccessIDNotFound);
+                case CommandID.GetSigMeaningCount:
+                    return Reply(Response.Success, app.SignatureMeanings.Count);
+                case CommandID.GetSigMeaning:
+                    var index = int.Parse(request[2]);
+                    return index >= 0 && index < app.SignatureMeanings.Count
+                        ? Reply(Response.Success, app.SignatureMeanings[index])
+                        : Reply(Response.BadArguments);
+                default:
+                    var policies = command == CommandID.GetPolicyByName ? app.Policies : app.StaticPolicies;
+                    return policies.TryGetValue(request[2], out var policy)
+                        ? Reply(Response.Success, policy.Value, request[2], policy.Type)
+                        : Reply(Response.AccessIDNotFound);
             }
         }
 
@@ -142,7 +135,7 @@ namespace SecurityServer
                     }
                     catch (Exception e)
                     {
-                        return Reply(bool.FalseString, e.Message.Replace(Delimiter, " "));
+                        return Reply(bool.FalseString, e.Message);
                     }
                     return Reply(bool.TrueString);
                 case nameof(AuditLogServiceCommandID.GetDatabaseInformation):
