@@ -172,17 +172,17 @@ namespace SecurityClient
         /// <summary>
         /// The server not yet initialized by app
         /// </summary>
-        DatabaseNotInitialized = unchecked((int)0x20000018),
+        DatabaseNotInitialized = 0x20000018,
 
         /// <summary>
         /// The requested access id not found in DB
         /// </summary>
-        AccessIDNotFound = unchecked((int)0x20000019),
+        AccessIDNotFound = 0x20000019,
 
         /// <summary>
         /// The requested app variable not defined %d
         /// </summary>
-        AppNotDefined = unchecked((int)0x2000002A)
+        AppNotDefined = 0x2000002A
     };
 
     /// <summary>
