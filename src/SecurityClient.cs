@@ -564,11 +564,10 @@ namespace SecurityClient
 
         private bool IsSuccessful(IReadOnlyList<string> response)
         {
-            bool success;
             // A null reply, an empty reply or a first field that is not a boolean all count as
             // failure.
             return ((response != null) && response.Any()) &&
-                   Boolean.TryParse(response[0], out success) &&
+                   Boolean.TryParse(response[0], out var success) &&
                    success;
         }
 
